@@ -327,9 +327,9 @@ namespace InsightPy.Services
             if (!prefixOnly && word.Length < 2) return;   // 自動表示は2文字目から（うるさくしない）
 
             var items = PythonVocabulary.Items
-                .Where(it => word.Length == 0 || it.name.StartsWith(word, StringComparison.OrdinalIgnoreCase))
-                .OrderByDescending(it => it.priority)
-                .ThenBy(it => it.name)
+                .Where(it => word.Length == 0 || it.Text.StartsWith(word, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(it => it.Pri)
+                .ThenBy(it => it.Text)
                 .ToList();
 
             if (items.Count == 0)
@@ -347,7 +347,7 @@ namespace InsightPy.Services
                 _completion.StartOffset = _completion.StartOffset - word.Length;
 
                 foreach (var item in items)
-                    _completion.CompletionList.CompletionData.Add(new PythonCompletionData(item.name, item.description, item.priority));
+                    _completion.CompletionList.CompletionData.Add(new PythonCompletionData(item.Text, item.Desc, item.Pri));
 
                 _completion.Show();
             }

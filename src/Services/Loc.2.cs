@@ -640,6 +640,7 @@ public sealed partial class Loc : INotifyPropertyChanged
             ["JA"] = "この回の実行ログを開く",
             ["EN"] = "Open the log for this run"
         };
+        dict["JobLog.CopyRows"] = new() { ["JA"] = "選択した行をコピー", ["EN"] = "Copy selected rows" };
         dict["JobLog.NoLogFile"] = new()
         {
             ["JA"] = "この実行のログファイルはありません。実行ログはスケジュール実行のときに記録されます（手動実行の結果は、その場の「出力」に表示されます）。",

@@ -140,6 +140,8 @@ public sealed class PythonRuntimeService
         try
         {
             await exitTcs.Task.WaitAsync(linkedCts.Token).ConfigureAwait(false);
+            // Exited can fire before the last output lines are delivered; this waits for both streams.
+            await process.WaitForExitAsync(linkedCts.Token).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
         {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using InsightPy.Infrastructure;
 using InsightPy.Models;
 using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.IO;
 using System.Windows;
-using InsightPy.Infrastructure;
 using Newtonsoft.Json;
 
 namespace InsightPy.Services

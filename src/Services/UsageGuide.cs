@@ -4,13 +4,6 @@ using System.Linq;
 namespace InsightPy.Services;
 
 /// <summary>
-/// One guide entry: a question, its answer, and a chapter heading that is non-null only on the
-/// first entry of each chapter; later entries in the same chapter leave it null and inherit it by
-/// position.
-/// </summary>
-public sealed record UsageItem(string Q, string A, string? Section);
-
-/// <summary>
 /// 使い方ガイド（マニュアル）の本文。UI の言語（JA / EN）に応じて返す。
 /// 対象ユーザは Python 初心者想定なので、専門用語には補足を添える。
 /// </summary>

@@ -56,7 +56,7 @@ public partial class VisualizerDialog : Window
             // A run that takes longer than 20 seconds is cancelled. Like any other exception, the
             // cancellation ends up in the catch below and is shown as a failure.
             using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
-            _result = await _trace.RunTraceAsync(_code, maxSteps: 15, token: cts.Token);
+            _result = await _trace.RunTraceAsync(_code, 15, cts.Token);
         }
         catch
         {

@@ -1,0 +1,64 @@
+namespace InsightPy.Services;
+
+/// <summary>Text ids of the Loc table in Loc.cs.</summary>
+public static class L
+{
+    public const string Nav_Editor = "Nav.Editor";
+    public const string Nav_Tasks = "Nav.Tasks";
+    public const string Nav_Llm = "Nav.Llm";
+    public const string Nav_Agent = "Nav.Agent";
+    public const string Nav_Settings = "Nav.Settings";
+    public const string Toggle_Lang = "Toggle.Lang";
+    public const string Editor_Title = "Editor.Title";
+    public const string Tasks_Title = "Tasks.Title";
+    public const string Llm_Title = "Llm.Title";
+    public const string Agent_Title = "Agent.Title";
+    public const string Settings_Title = "Settings.Title";
+    public const string Btn_Save = "Btn.Save";
+    public const string Btn_Reset = "Btn.Reset";
+    public const string Btn_Refresh = "Btn.Refresh";
+    public const string Btn_Cancel = "Btn.Cancel";
+    public const string Btn_Add = "Btn.Add";
+    public const string Btn_Edit = "Btn.Edit";
+    public const string Btn_Remove = "Btn.Remove";
+    public const string Btn_Apply = "Btn.Apply";
+    public const string Settings_Language = "Settings.Language";
+    public const string Settings_LlmProviders = "Settings.LlmProviders";
+    public const string Settings_AddProvider = "Settings.AddProvider";
+    public const string Settings_EditProvider = "Settings.EditProvider";
+    public const string Settings_ProviderName = "Settings.ProviderName";
+    public const string Settings_ModelName = "Settings.ModelName";
+    public const string Settings_SetActive = "Settings.SetActive";
+    public const string Settings_OllamaRecommended = "Settings.OllamaRecommended";
+    public const string Settings_WebBaseUrl = "Settings.WebBaseUrl";
+    public const string Settings_PythonRuntime = "Settings.PythonRuntime";
+    public const string Settings_PythonRuntimeHint = "Settings.PythonRuntimeHint";
+    public const string Settings_PythonEnvManage = "Settings.PythonEnvManage";
+    public const string Settings_UserDataOptions = "Settings.UserDataOptions";
+    public const string Settings_UserDataEnable = "Settings.UserDataEnable";
+    public const string Settings_UserDataNotice = "Settings.UserDataNotice";
+    public const string Settings_CustomStandardsPy = "Settings.CustomStandardsPy";
+    public const string Settings_AddPyPkgTitle = "Settings.AddPyPkgTitle";
+    public const string Settings_ProData = "Settings.ProData";
+    public const string Settings_SendToLlm = "Settings.SendToLlm";
+    public const string Settings_SendToWeb = "Settings.SendToWeb";
+    public const string Settings_DataProtected = "Settings.DataProtected";
+    public const string Settings_DetectedFiles = "Settings.DetectedFiles";
+    public const string Settings_SendToLlmCap = "Settings.SendToLlmCap";
+    public const string Settings_SendToWebCap = "Settings.SendToWebCap";
+    public const string Settings_FileName = "Settings.FileName";
+    public const string Settings_FileType = "Settings.FileType";
+    public const string Settings_FileSize = "Settings.FileSize";
+    public const string Settings_FileStatus = "Settings.FileStatus";
+    public const string Settings_UserDataSendableCount = "Settings.UserDataSendableCount";
+    public const string Settings_UserData_Data = "Settings.UserData_Data";
+    public const string Settings_Standard = "Settings.Standard";
+    public const string Settings_CustomStandard = "Settings.CustomStandard";
+    public const string Settings_Scope = "Settings.Scope";
+    public const string Settings_PackageName = "Settings.PackageName";
+    public const string Settings_Version = "Settings.Version";
+    public const string Settings_AddedAt = "Settings.AddedAt";
+    public const string Settings_Sendable = "Settings.Sendable";
+    public const string Settings_Remove = "Settings.Remove";
+    public const string Settings_Last4Tokens = "Settings.Last4Tokens";
+}
