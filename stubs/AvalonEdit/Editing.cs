@@ -19,9 +19,12 @@ public sealed class TextArea : ContentControl
         _options = options;
         Caret = new Caret(box, document);
         Content = box;
-        Focusable = false;
-        box.PreviewTextInput += (_, e) => TextEntering?.Invoke(this, e);
-        box.AddHandler(TextInputEvent, new TextCompositionEventHandler((_, e) => TextEntered?.Invoke(this, e)), true);
+        // Focus given to the text area goes on to its text box.
+        GotKeyboardFocus += (_, e) => { if (ReferenceEquals(e.NewFocus, this)) box.Focus(); };
+        // TextEntered follows only text that TextEntering let in.
+        bool cancelled = false;
+        box.PreviewTextInput += (_, e) => { TextEntering?.Invoke(this, e); cancelled = e.Handled; };
+        box.AddHandler(TextInputEvent, new TextCompositionEventHandler((_, e) => { if (!cancelled) TextEntered?.Invoke(this, e); }), true);
         box.SelectionChanged += (_, _) => ActiveCompletion?.OnCaretMoved();
         box.LostKeyboardFocus += (_, _) => ActiveCompletion?.Close();
     }

@@ -43,6 +43,9 @@ public sealed class TextEditor : Control
         foreach (var p in new[] { BackgroundProperty, ForegroundProperty, FontFamilyProperty, FontSizeProperty })
             _box.SetBinding(p, new Binding(p.Name) { Source = this });
         _box.SetBinding(System.Windows.Controls.Primitives.TextBoxBase.CaretBrushProperty, new Binding(ForegroundProperty.Name) { Source = this });
+        // Like AvalonEdit, black on white unless the window sets its own colours.
+        Background = SystemColors.WindowBrush;
+        Foreground = SystemColors.WindowTextBrush;
         AddVisualChild(TextArea);
         AddLogicalChild(TextArea);
     }
