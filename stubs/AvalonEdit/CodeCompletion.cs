@@ -46,12 +46,12 @@ public sealed class CompletionList
 
     public ObservableCollection<ICompletionData> CompletionData { get; } = new();
 
-    public ICompletionData? SelectedItem => ListBox.SelectedItem as ICompletionData ?? CompletionData.FirstOrDefault();
+    public ICompletionData? SelectedItem => ListBox.SelectedItem as ICompletionData;
 
     /// <summary>Completes the selected item and closes the window.</summary>
     public void RequestInsertion(EventArgs e) => _window.Complete(e);
 
-    /// <summary>Selects the first item that starts with the text.</summary>
+    /// <summary>Selects the first item that starts with the text; with none, nothing is selected and nothing completes.</summary>
     public void SelectItem(string text)
     {
         var item = CompletionData.FirstOrDefault(d => d.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase));
