@@ -14,6 +14,7 @@ public class SchedulingTests
     public SchedulingTests()
     {
         // Every test starts with no schedules, no registered tasks and no scheduled files.
+        AppPaths.EnsureDir(AppPaths.DataDir);
         File.Delete(TestEnvironment.SchtasksStore);
         File.Delete(AppPaths.SchedulesFile);
         if (Directory.Exists(AppPaths.ScheduledDir)) Directory.Delete(AppPaths.ScheduledDir, true);

@@ -11,6 +11,7 @@ public class TextTests
     [Fact]
     public void LocFallsBackToTheKeyFormatsAndKeepsTheLanguage()
     {
+        Loc.Instance.SetLanguage("EN");
         Loc.Instance.SetLanguage("JA");
         Assert.Equal("無料版", Loc.Instance.Get("Plan.FreeBadge"));
         Assert.Equal("JA", (string?)JObject.Parse(File.ReadAllText(AppPaths.SettingsFile))["Language"]);
