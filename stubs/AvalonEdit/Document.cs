@@ -40,12 +40,6 @@ public sealed class TextDocument
 
     internal TextDocument(TextBox box) => _box = box;
 
-    public string Text
-    {
-        get => _box.Text;
-        set => _box.Text = value;
-    }
-
     public int TextLength => _box.Text.Length;
 
     public int LineCount => Lines().Count;

@@ -60,12 +60,6 @@ public sealed class Caret
 
     internal Caret(TextBox box, TextDocument document) { _box = box; _document = document; }
 
-    public int Offset
-    {
-        get => _box.CaretIndex;
-        set => _box.CaretIndex = value;
-    }
-
     public int Line
     {
         get => _document.GetLineByOffset(_box.CaretIndex).LineNumber;

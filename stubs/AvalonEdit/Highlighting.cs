@@ -6,20 +6,13 @@ namespace ICSharpCode.AvalonEdit.Highlighting;
 
 public abstract class HighlightingBrush
 {
-    public abstract Brush GetBrush();
 }
 
 public sealed class SimpleHighlightingBrush : HighlightingBrush
 {
-    private readonly SolidColorBrush _brush;
+    public SimpleHighlightingBrush(Color color) => Color = color;
 
-    public SimpleHighlightingBrush(Color color)
-    {
-        _brush = new SolidColorBrush(color);
-        _brush.Freeze();
-    }
-
-    public override Brush GetBrush() => _brush;
+    public Color Color { get; }
 }
 
 public sealed class HighlightingColor
@@ -30,7 +23,6 @@ public sealed class HighlightingColor
 
 public interface IHighlightingDefinition
 {
-    string Name { get; }
     IEnumerable<HighlightingColor> NamedHighlightingColors { get; }
 }
 
@@ -38,19 +30,15 @@ public sealed class HighlightingManager
 {
     private sealed class Definition : IHighlightingDefinition
     {
-        public Definition(string name, params string[] colors)
-        {
-            Name = name;
-            NamedHighlightingColors = colors.Select(c => new HighlightingColor { Name = c }).ToList();
-        }
+        public Definition(params string[] colors)
+            => NamedHighlightingColors = colors.Select(c => new HighlightingColor { Name = c }).ToList();
 
-        public string Name { get; }
         public IEnumerable<HighlightingColor> NamedHighlightingColors { get; }
     }
 
     private readonly Dictionary<string, IHighlightingDefinition> _definitions = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["Python"] = new Definition("Python", "Comment", "String", "NumberLiteral", "Keywords", "MethodCall", "Builtins"),
+        ["Python"] = new Definition("Comment", "String", "NumberLiteral", "Keywords", "MethodCall", "Builtins"),
     };
 
     public static HighlightingManager Instance { get; } = new();

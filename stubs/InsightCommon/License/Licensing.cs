@@ -23,14 +23,7 @@ public sealed class InsightLicenseManager
     /// <summary>Names the setting that points at the licence server (this machine by default).</summary>
     public const string ServerUrlVariable = "INSIGHT_LICENSE_SERVER_URL";
 
-    public InsightLicenseManager(string productCode, string productName)
-    {
-        ProductCode = productCode;
-        ProductName = productName;
-    }
-
-    public string ProductCode { get; }
-    public string ProductName { get; }
+    public InsightLicenseManager(string productCode, string productName) { }
 
     /// <summary>No paid plan can be activated here, so this stays None.</summary>
     public LicenseInfo CurrentLicense { get; } = new();
@@ -50,14 +43,7 @@ public sealed class InsightLicenseManager
 /// <summary>Binds a licence key to this device through the licence server; this stand-in refuses every key.</summary>
 public sealed class DeviceActivationService
 {
-    public DeviceActivationService(string dataDir, string serverUrl)
-    {
-        DataDir = dataDir;
-        ServerUrl = serverUrl;
-    }
-
-    public string DataDir { get; }
-    public string ServerUrl { get; }
+    public DeviceActivationService(string dataDir, string serverUrl) { }
 
     public Task<ActivationResultCode> ActivateAsync(string licenseKey) => Task.FromResult(ActivationResultCode.Refused);
 }
