@@ -38,7 +38,10 @@ public sealed class CompletionList
         };
         ListBox.PreviewMouseLeftButtonUp += (_, e) =>
         {
-            if (ItemsControl.ContainerFromElement(ListBox, (DependencyObject)e.OriginalSource) is ListBoxItem) RequestInsertion(e);
+            // The items take no focus, so a click does not select them by itself.
+            if (ItemsControl.ContainerFromElement(ListBox, (DependencyObject)e.OriginalSource) is not ListBoxItem item) return;
+            item.IsSelected = true;
+            RequestInsertion(e);
         };
     }
 
@@ -139,9 +142,11 @@ public sealed class CompletionWindow
         }
     }
 
-    /// <summary>Moving the caret before the start ends the completion.</summary>
+    /// <summary>Moving the caret before the start ends the completion; otherwise the item matching the text typed since the start is selected.</summary>
     internal void OnCaretMoved()
     {
-        if (_textArea.TextBox.CaretIndex < StartOffset) Close();
+        int caret = _textArea.TextBox.CaretIndex;
+        if (caret < StartOffset) Close();
+        else CompletionList.SelectItem(_textArea.Document.GetText(StartOffset, caret - StartOffset));
     }
 }

@@ -69,16 +69,19 @@ public sealed class TextDocument
 
     public void Replace(ISegment segment, string text) => Replace(segment.Offset, segment.Length, text);
 
-    /// <summary>Replaces a range; a caret after the range keeps its place in the text around it.</summary>
+    /// <summary>
+    /// Replaces a range; the selection's ends move as a caret does: one after the range keeps its
+    /// place in the text around it. A selection within the range collapses after the new text.
+    /// </summary>
     public void Replace(int offset, int length, string text)
     {
         if (offset < 0 || length < 0 || offset + length > TextLength) throw new ArgumentOutOfRangeException(nameof(offset));
-        int caret = _box.CaretIndex;
-        if (caret >= offset + length) caret += text.Length - length;
-        else if (caret > offset) caret = offset + text.Length;
+        int Move(int p) => p >= offset + length ? p + text.Length - length : p > offset ? offset + text.Length : p;
+        int start = _box.SelectionStart, end = start + _box.SelectionLength;
+        if (start >= offset && end <= offset + length) start = end;
         _box.Select(offset, length);
         _box.SelectedText = text;
-        _box.Select(caret, 0);
+        _box.Select(Move(start), Move(end) - Move(start));
     }
 
     /// <summary>Edits between BeginUpdate and EndUpdate undo as one step.</summary>

@@ -45,10 +45,40 @@ public sealed class TextArea : ContentControl
         ActiveCompletion?.HandleKey(e);
         if (!e.Handled && e.Key == Key.Tab && Keyboard.Modifiers == ModifierKeys.None && _options.ConvertTabsToSpaces)
         {
-            Document.Replace(TextBox.SelectionStart, TextBox.SelectionLength, new string(' ', _options.IndentationSize));
+            Indent(new string(' ', _options.IndentationSize));
+            e.Handled = true;
+        }
+        // A TextBox types a space through its own key handling, with no text input event: it goes
+        // through TextEntering and TextEntered here like any other typed character.
+        if (!e.Handled && e.Key == Key.Space && Keyboard.Modifiers == ModifierKeys.None && !TextBox.IsReadOnly)
+        {
+            var args = new TextCompositionEventArgs(Keyboard.PrimaryDevice, new TextComposition(InputManager.Current, TextBox, " ")) { RoutedEvent = TextInputEvent };
+            TextEntering?.Invoke(this, args);
+            if (!args.Handled)
+            {
+                Document.Replace(TextBox.SelectionStart, TextBox.SelectionLength, " ");
+                TextEntered?.Invoke(this, args);
+            }
             e.Handled = true;
         }
         base.OnPreviewKeyDown(e);
+    }
+
+    /// <summary>Tab over a selection that spans lines indents each of them (the last only when some of it is selected); otherwise the indent replaces the selection.</summary>
+    private void Indent(string indent)
+    {
+        int end = TextBox.SelectionStart + TextBox.SelectionLength;
+        int first = Document.GetLineByOffset(TextBox.SelectionStart).LineNumber;
+        var last = Document.GetLineByOffset(end);
+        if (last.LineNumber == first)
+        {
+            Document.Replace(TextBox.SelectionStart, TextBox.SelectionLength, indent);
+            return;
+        }
+        Document.BeginUpdate();
+        for (int n = last.Offset == end ? last.LineNumber - 1 : last.LineNumber; n >= first; n--)
+            Document.Insert(Document.GetLineByNumber(n).Offset, indent);
+        Document.EndUpdate();
     }
 }
 

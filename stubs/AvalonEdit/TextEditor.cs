@@ -33,15 +33,25 @@ public sealed class TextEditor : Control
         HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
         VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
         BorderThickness = new Thickness(0),
+        IsInactiveSelectionHighlightEnabled = true,
     };
 
     public TextEditor()
     {
         Document = new TextDocument(_box);
         TextArea = new TextArea(_box, Document, Options);
-        // The box shows the editor's own colours and font.
-        foreach (var p in new[] { BackgroundProperty, ForegroundProperty, FontFamilyProperty, FontSizeProperty })
+        // The box shows the editor's own colours, font and context menu (the TextBox's own menu only when the editor has none).
+        foreach (var p in new[] { BackgroundProperty, ForegroundProperty, FontFamilyProperty, FontSizeProperty, ContextMenuProperty })
             _box.SetBinding(p, new Binding(p.Name) { Source = this });
+        // The menu's commands go to the box, so it takes the focus when the menu opens.
+        _box.ContextMenuOpening += (_, _) => _box.Focus();
+        // Read-only with HighlightCurrentLine, the caret's line is shown as a selection, which stays visible without focus.
+        _box.SelectionChanged += (_, _) =>
+        {
+            if (!Options.HighlightCurrentLine || !IsReadOnly || _box.SelectionLength > 0) return;
+            var line = Document.GetLineByOffset(_box.CaretIndex);
+            if (line.Length > 0) _box.Select(line.Offset, line.Length);
+        };
         _box.SetBinding(System.Windows.Controls.Primitives.TextBoxBase.CaretBrushProperty, new Binding(ForegroundProperty.Name) { Source = this });
         // Like AvalonEdit, black on white unless the window sets its own colours.
         Background = SystemColors.WindowBrush;
