@@ -372,7 +372,7 @@ namespace InsightPy.ViewModels
             else _collapsed.Add(folder);
         }
 
-        private static bool IsSelfOrUnder(string folder, string path)
+        internal static bool IsSelfOrUnder(string folder, string path)
             => string.Equals(folder, path, StringComparison.OrdinalIgnoreCase)
                || folder.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase);
 

@@ -9,8 +9,12 @@ namespace InsightPy.Views;
 /// <summary>アセット（スクリプトへ環境変数 INSIGHTPY_名前 で渡す設定値・秘密の値）の一覧・追加・削除。</summary>
 public partial class AssetsDialog : Window
 {
-    public AssetsDialog()
+    private readonly Action<string> _insert;
+
+    /// <param name="insert">使い方サンプルをエディタに入れる処理（MainWindow から渡される）。</param>
+    public AssetsDialog(Action<string> insert)
     {
+        _insert = insert;
         InitializeComponent();
         Refresh();
     }
@@ -61,10 +65,27 @@ public partial class AssetsDialog : Window
         var clash = AssetsStore.EnvCollision(name);
         if (clash != null && !MessageDialog.Confirm(this, Loc.Instance.Format("Assets.EnvClash", clash, AssetsStore.EnvName(name))))
             return;
+        if (clash != null) AssetsStore.Remove(clash);
         AssetsStore.Set(name, ValueBox.Text, SecretBox.IsChecked == true);
         NameBox.Text = ValueBox.Text = "";
         SecretBox.IsChecked = false;
         Refresh();
+    }
+
+    /// <summary>保存済みのアセットを os.environ で読む短いサンプル（秘密の値は表示しない）をエディタに入れて閉じる。</summary>
+    private void OpenSample_Click(object sender, RoutedEventArgs e)
+    {
+        var code = new System.Text.StringBuilder("# " + Loc.Instance.Get("Assets.Title") + "\nimport os\n\n");
+        code.Append("for name in sorted(n for n in os.environ if n.startswith(\"INSIGHTPY_\")):\n    print(name)\n\n");
+        foreach (var asset in AssetsStore.All)
+        {
+            var env = AssetsStore.EnvName(asset.Name);
+            code.Append(asset.Secret
+                ? $"print(\"{env} =\", \"***\" if os.environ.get(\"{env}\") else \"\")\n"
+                : $"print(\"{env} =\", os.environ.get(\"{env}\", \"\"))\n");
+        }
+        _insert(code.ToString());
+        Close();
     }
 
     private void Header_Drag(object sender, MouseButtonEventArgs e)

@@ -1,9 +1,12 @@
 // Stand-in for the AI part of the maker's shared library InsightCommon (not served here).
 // A small client for an OpenAI-style chat endpoint named in a saved settings file:
 // %APPDATA%/JalneDor/ai/<productCode>.json with {"Endpoint": "...", "Model": "...", "ApiKey": "..."}.
+// The settings window (InsightCommon.UI.AiSettingsDialog) saves the key encrypted for the user as
+// "EncryptedApiKey"; a plain "ApiKey" written by hand is still read.
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -24,13 +27,31 @@ public static class AiProviderFactory
     public static string SettingsPath(string productCode) => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JalneDor", "ai", productCode + ".json");
 
-    public static IAiProvider CreateFromSavedConfig(string productCode)
+    public static IAiProvider CreateFromSavedConfig(string productCode) => new ChatCompletionProvider(LoadSettings(productCode));
+
+    /// <summary>The saved settings, with the encrypted key decrypted into ApiKey.</summary>
+    public static AiSettings LoadSettings(string productCode)
     {
         var path = SettingsPath(productCode);
         var settings = File.Exists(path)
             ? JsonSerializer.Deserialize<AiSettings>(File.ReadAllText(path)) ?? new AiSettings()
             : new AiSettings();
-        return new ChatCompletionProvider(settings);
+        if (settings.EncryptedApiKey.Length > 0)
+            settings.ApiKey = Encoding.UTF8.GetString(ProtectedData.Unprotect(
+                Convert.FromBase64String(settings.EncryptedApiKey), null, DataProtectionScope.CurrentUser));
+        return settings;
+    }
+
+    /// <summary>Saves the endpoint, the model and the key, encrypted for the current user.</summary>
+    public static void SaveSettings(string productCode, string endpoint, string model, string apiKey)
+    {
+        var saved = new AiSettings { Endpoint = endpoint, Model = model };
+        if (apiKey.Length > 0)
+            saved.EncryptedApiKey = Convert.ToBase64String(ProtectedData.Protect(
+                Encoding.UTF8.GetBytes(apiKey), null, DataProtectionScope.CurrentUser));
+        var path = SettingsPath(productCode);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, JsonSerializer.Serialize(saved));
     }
 }
 
@@ -39,6 +60,7 @@ public sealed class AiSettings
     public string Endpoint { get; set; } = "";
     public string Model { get; set; } = "";
     public string ApiKey { get; set; } = "";
+    public string EncryptedApiKey { get; set; } = "";
 }
 
 internal sealed class ChatCompletionProvider : IAiProvider
