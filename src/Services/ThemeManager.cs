@@ -105,7 +105,8 @@ namespace InsightPy.Services
 
         private sealed class Settings
         {
-            public string Language { get; set; } = "JA";
+            // The language in force, so a first theme save does not switch it.
+            public string Language { get; set; } = Loc.Instance.Language;
             public string Theme { get; set; } = Dark;
         }
     }

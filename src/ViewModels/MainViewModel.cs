@@ -42,6 +42,7 @@ namespace InsightPy.ViewModels
                 if (e.PropertyName is "Item[]" or "Language")
                 {
                     OnPropertyChanged(nameof(RuntimeLabel));
+                    OnPropertyChanged(nameof(PaidMarkerTip));
                     // The ready text is reset only when idle, so a status from a run in progress
                     // is not overwritten.
                     if (!IsRunning) StatusText = Loc.Instance.Get("Status.Ready");

@@ -9,7 +9,7 @@ namespace InsightPy.Tests;
 public class StoreTests
 {
     [Fact]
-    public void LessonsAndSamplesLoadFromTheShippedFilesWithDifficulty()
+    public async Task LessonsAndSamplesLoadFromTheShippedFilesWithDifficulty()
     {
         var chapters = LessonStore.Chapters;
         Assert.Contains(chapters, c => c.Section == "基礎");
@@ -21,8 +21,15 @@ public class StoreTests
             l => Assert.Equal(LessonDifficulty.Of(l.Id), l.Difficulty));
         Assert.Equal(2, LessonStore.FindById("algo-linear-search")!.Difficulty);
         Assert.Null(LessonStore.FindById("no-such-lesson"));
-        var project = chapters.SelectMany(c => c.Lessons).First(l => l.Files is { Count: > 1 });
+        // The Learn tab offers a lesson project whose entry imports its other file, and it runs.
+        var project = chapters.Where(c => c.Section == "基礎").SelectMany(c => c.Lessons).Single(l => l.Files is { Count: > 1 });
+        Assert.Equal(("adv-project-business", 3), (project.Id, project.Difficulty));
         Assert.False(string.IsNullOrWhiteSpace(project.ProjectName));
+        var output = new List<string>();
+        var result = await new PythonRuntimeService().RunAsync("", (line, _) => { lock (output) output.Add(line); }, 30, default,
+            project.Files!.Select(f => new ProjectFile(f.Name, f.Code)).ToList(), project.Files![0].Name);
+        Assert.Equal(0, result.ExitCode);
+        Assert.Equal(project.ExpectedOutput.TrimEnd('\n').Split('\n'), output);
         Assert.Equal(0, LessonDifficulty.Of("unknown-id"));
     }
 
