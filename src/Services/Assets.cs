@@ -23,6 +23,9 @@ public static class AssetsStore
 
     private static List<Asset>? _cache;
 
+    /// <summary>Set when assets.json exists but could not be read; Save then leaves it as it is.</summary>
+    private static bool _unreadable;
+
     /// <summary>
     /// Loaded once on first access and then served from memory; edits to assets.json made outside
     /// the app are not seen afterwards.
@@ -100,13 +103,14 @@ public static class AssetsStore
                     }).ToList();
             }
         }
-        catch { }
+        catch { _unreadable = true; }
 
         return new List<Asset>();
     }
 
     private static void Save()
     {
+        if (_unreadable) return;
         try
         {
             AppPaths.EnsureDir(AppPaths.DataDir);

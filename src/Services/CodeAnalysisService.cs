@@ -217,9 +217,10 @@ main()";
                 return null;
             }
 
-            // Stdout is drained before waiting for exit. Otherwise a full output pipe could block
-            // the child, and WaitForExitAsync would never finish.
+            // Stdout and stderr are drained before waiting for exit. Otherwise a full output pipe
+            // could block the child, and WaitForExitAsync would never finish.
             stdoutTask = process.StandardOutput.ReadToEndAsync(ct);
+            _ = process.StandardError.ReadToEndAsync();
 
             // ユーザーコードは無限ループになり得る。呼び出し元の CancellationToken だけに頼らず、自前のタイムアウトを併せる。
             using var timeoutCts = timeoutSeconds > 0

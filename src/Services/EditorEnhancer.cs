@@ -117,7 +117,7 @@ namespace InsightPy.Services
         private void AutoIndentNewline()
         {
             TextDocument doc = _editor.Document;
-            int caret = _editor.CaretOffset;
+            int caret = _editor.SelectionStart;
             DocumentLine line = doc.GetLineByOffset(caret);
             string lineText = doc.GetText(line.Offset, line.Length);
 
@@ -135,7 +135,7 @@ namespace InsightPy.Services
                 indent.Append(Indent);
 
             // This always inserts a bare LF, whatever line endings the document already uses.
-            doc.Insert(caret, "\n" + indent);
+            doc.Replace(caret, _editor.SelectionLength, "\n" + indent);
         }
 
         /// <summary>後ろが閉じ括弧・閉じ引用符なら一緒に消す</summary>

@@ -13,7 +13,11 @@ namespace InsightPy.Services
         /// </summary>
         private readonly string _path = AppPaths.JobsFile;
 
-        public List<InsightJob> Load()
+        /// <summary>
+        /// A file that cannot be read or parsed gives an empty list, unless strict: then the error
+        /// is thrown, so Upsert and Delete never save over jobs they could not read.
+        /// </summary>
+        public List<InsightJob> Load(bool strict = false)
         {
             try
             {
@@ -21,7 +25,7 @@ namespace InsightPy.Services
                 return JsonConvert.DeserializeObject<List<InsightJob>>(File.ReadAllText(_path))
                        ?? new List<InsightJob>();
             }
-            catch { return new List<InsightJob>(); }
+            catch when (!strict) { return new List<InsightJob>(); }
         }
 
         /// <summary>
@@ -51,7 +55,7 @@ namespace InsightPy.Services
         /// </summary>
         public void Upsert(InsightJob job)
         {
-            var all = Load();
+            var all = Load(strict: true);
             var i = all.FindIndex(j => j.Id == job.Id);
             if (i >= 0) all[i] = job; else all.Add(job);
             SaveAll(all);
@@ -59,7 +63,7 @@ namespace InsightPy.Services
 
         public void Delete(string id)
         {
-            var all = Load();
+            var all = Load(strict: true);
             // Removes every entry with this Id, including duplicates, and an unknown Id still
             // rewrites the file unchanged.
             all.RemoveAll(j => j.Id == id);

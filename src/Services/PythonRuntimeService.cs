@@ -30,28 +30,37 @@ public sealed class PythonRuntimeService
         string runDir = AppPaths.EnsureDir(Path.Combine(Path.GetTempPath(), "InsightPy", $"run_{Guid.NewGuid():N}"));
         var enc = new UTF8Encoding(false);
         string scriptPath;
-        // Project mode needs both files and an entry name; otherwise the single code string is
-        // run.
-        if (projectFiles != null && projectFiles.Count > 0 && !string.IsNullOrEmpty(entryFileName))
+        // A failed or canceled write removes the run folder again before the error goes on.
+        try
         {
-            foreach (var pf in projectFiles)
+            // Project mode needs both files and an entry name; otherwise the single code string is
+            // run.
+            if (projectFiles != null && projectFiles.Count > 0 && !string.IsNullOrEmpty(entryFileName))
             {
-                // Names use "/" as separator, so "utils/calc.py" becomes a nested file under the
-                // run folder.
-                var rel = pf.FileName.Replace('/', Path.DirectorySeparatorChar); var dest = Path.Combine(runDir, rel);
-                var parent = Path.GetDirectoryName(dest); if (!string.IsNullOrEmpty(parent)) Directory.CreateDirectory(parent);
-                await File.WriteAllTextAsync(dest, pf.Content, enc, cancellationToken).ConfigureAwait(false);
+                foreach (var pf in projectFiles)
+                {
+                    // Names use "/" as separator, so "utils/calc.py" becomes a nested file under the
+                    // run folder.
+                    var rel = pf.FileName.Replace('/', Path.DirectorySeparatorChar); var dest = Path.Combine(runDir, rel);
+                    var parent = Path.GetDirectoryName(dest); if (!string.IsNullOrEmpty(parent)) Directory.CreateDirectory(parent);
+                    await File.WriteAllTextAsync(dest, pf.Content, enc, cancellationToken).ConfigureAwait(false);
+                }
+                // If no project file matches the entry name, the editor code is written there as the
+                // entry.
+                scriptPath = Path.Combine(runDir, entryFileName.Replace('/', Path.DirectorySeparatorChar));
+                if (!File.Exists(scriptPath))
+                    await File.WriteAllTextAsync(scriptPath, code, enc, cancellationToken).ConfigureAwait(false);
             }
-            // If no project file matches the entry name, the editor code is written there as the
-            // entry.
-            scriptPath = Path.Combine(runDir, entryFileName.Replace('/', Path.DirectorySeparatorChar));
-            if (!File.Exists(scriptPath))
+            else
+            {
+                scriptPath = Path.Combine(runDir, $"insightpy_{Guid.NewGuid():N}.py");
                 await File.WriteAllTextAsync(scriptPath, code, enc, cancellationToken).ConfigureAwait(false);
+            }
         }
-        else
+        catch
         {
-            scriptPath = Path.Combine(runDir, $"insightpy_{Guid.NewGuid():N}.py");
-            await File.WriteAllTextAsync(scriptPath, code, enc, cancellationToken).ConfigureAwait(false);
+            TryDeleteDir(runDir);
+            throw;
         }
         // The child runs in the workspace, so relative paths in user code resolve there, not in
         // the temp folder.

@@ -39,8 +39,9 @@ public sealed class PythonTraceService
         catch { TryDelete(userFile); TryDelete(traceFile); return null; }
 
         // Stdout is read while waiting so a large trace cannot fill the pipe and block the process
-        // before it exits.
+        // before it exits; stderr, which the trace does not use, is drained for the same reason.
         var stdoutTask = process.StandardOutput.ReadToEndAsync(ct);
+        _ = process.StandardError.ReadToEndAsync();
         // A timeout of zero or less never fires; only the caller's token can stop the run.
         using var timeoutCts = timeoutSeconds > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeoutSeconds)) : new CancellationTokenSource();
         using var linked = CancellationTokenSource.CreateLinkedTokenSource(ct, timeoutCts.Token);
@@ -104,6 +105,9 @@ public sealed class PythonTraceService
         // Tracing starts after compile, so a syntax error is reported in 'error' with no steps.
         sb.Append("    sys.settrace(tracer)\n");
         sb.Append("    exec(code, {'__name__': '__main__', '__file__': USERFILE})\n");
+        // Exit ends the program early; only a code other than 0 or None counts as an error.
+        sb.Append("except SystemExit as e:\n");
+        sb.Append("    err = None if e.code in (None, 0) else f'SystemExit: {e.code}'\n");
         sb.Append("except Exception as e:\n");
         sb.Append("    err = f'{type(e).__name__}: {e}'\n");
         sb.Append("finally:\n");

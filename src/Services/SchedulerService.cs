@@ -34,10 +34,11 @@ public sealed class SchedulerService
         @"CFG = json\.loads\(r'''(.*?)'''\)", RegexOptions.Singleline);
 
     /// <summary>
-    /// A missing, unreadable or unparsable schedules file gives an empty list, never an exception.
-    /// A later SaveAll then writes only what the caller holds.
+    /// A missing, unreadable or unparsable schedules file gives an empty list, never an exception,
+    /// unless strict: then the error is thrown, so no change is saved over schedules that could not
+    /// be read.
     /// </summary>
-    public List<ScheduleItem> Load()
+    public List<ScheduleItem> Load(bool strict = false)
     {
         try
         {
@@ -47,7 +48,7 @@ public sealed class SchedulerService
             return JsonConvert.DeserializeObject<List<ScheduleItem>>(text)
                    ?? new List<ScheduleItem>();
         }
-        catch { return new List<ScheduleItem>(); }
+        catch when (!strict) { return new List<ScheduleItem>(); }
     }
 
     /// <summary>
@@ -254,7 +255,7 @@ public sealed class SchedulerService
     /// </summary>
     private void UpsertItem(ScheduleItem item)
     {
-        var all = Load();
+        var all = Load(strict: true);
         // 同じスクリプトIDか、同名タスクは前の登録の取り残し -- 一覧から落とす。
         all.RemoveAll(s => s.FileId == item.FileId ||
                            string.Equals(s.TaskName, item.TaskName, StringComparison.OrdinalIgnoreCase));
@@ -541,7 +542,7 @@ public sealed class SchedulerService
         // place.
         TryDelete(Path.Combine(AppPaths.JobRunsDir, ScriptRunsId(item.FileId) + ".jsonl"));
 
-        var all = Load();
+        var all = Load(strict: true);
         // Matches the task name exactly, including case.
         all.RemoveAll(s => s.TaskName == item.TaskName);
         SaveAll(all);
@@ -611,7 +612,7 @@ public sealed class SchedulerService
         if (r.code != 0)
             return (false, string.IsNullOrWhiteSpace(r.err) ? Loc.Instance.Get("Orch.ChangeFailed") : r.err.Trim());
 
-        var all = Load();
+        var all = Load(strict: true);
         var entry = all.FirstOrDefault(s => s.TaskName == item.TaskName);
         // A manual enable or disable clears the gate flag, so EnableAllForGate never overrides the
         // user's own choice.
@@ -631,8 +632,7 @@ public sealed class SchedulerService
             try
             {
                 var r = RunSchtasks(new List<string> { "/Change", "/TN", item.TaskName, "/DISABLE" });
-                MarkEnabled(item.TaskName, false);
-                if (r.code == 0) count++;
+                if (r.code == 0) { MarkEnabled(item.TaskName, false); count++; }
             }
             catch
             {
@@ -668,7 +668,7 @@ public sealed class SchedulerService
     /// </summary>
     private void MarkEnabled(string taskName, bool enabled)
     {
-        var all = Load();
+        var all = Load(strict: true);
         var entry = all.FirstOrDefault(s => s.TaskName == taskName);
         if (entry == null) return;
         entry.Enabled = enabled;
@@ -842,13 +842,14 @@ public sealed class SchedulerService
         sb.Append("            try:\n");
         sb.Append("                _s.ehlo()\n");
         // Port 25 skips STARTTLS. On other ports a failed STARTTLS is ignored and sending
-        // continues.
+        // continues. The login goes only over TLS, so without it the mail is sent without one.
+        sb.Append("                _tls = False\n");
         sb.Append("                if _port != 25:\n");
         sb.Append("                    try:\n");
-        sb.Append("                        _s.starttls(); _s.ehlo()\n");
+        sb.Append("                        _s.starttls(); _s.ehlo(); _tls = True\n");
         sb.Append("                    except Exception:\n");
         sb.Append("                        pass\n");
-        sb.Append("                if _user:\n");
+        sb.Append("                if _user and _tls:\n");
         sb.Append("                    _s.login(_user, _pw)\n");
         // INSIGHTPY_MAIL_TO may hold several addresses separated by commas.
         sb.Append("                _s.sendmail(_frm, [_x.strip() for _x in _to.split(',')], _m.as_string())\n");

@@ -108,6 +108,8 @@ namespace InsightPy.Services
             // The language in force, so a first theme save does not switch it.
             public string Language { get; set; } = Loc.Instance.Language;
             public string Theme { get; set; } = Dark;
+            // Other settings in the shared file, written back unchanged.
+            [JsonExtensionData] public IDictionary<string, Newtonsoft.Json.Linq.JToken>? Other { get; set; }
         }
     }
 }

@@ -619,9 +619,9 @@ namespace InsightPy.ViewModels
                     ? "" : f[(root.Length + 1)..];
                 return sub.Length == 0 ? s.FileName : (sub + "/" + s.FileName);
             }
-            // The selected script's content comes from the live editor text, so unsaved edits run.
-            // Every other member uses its stored Code.
-            string ContentOf(ScriptItem s) => ReferenceEquals(s, sel) ? editorCode : s.Code;
+            // The code being run belongs to the forced entry, or else to the selected script, whose
+            // live editor text runs with unsaved edits. Every other member uses its stored Code.
+            string ContentOf(ScriptItem s) => ReferenceEquals(s, forcedEntry ?? sel) ? editorCode : s.Code;
 
             var members = ProjectMembers(root);
             // A root folder with only one script runs as a plain single file, with no project

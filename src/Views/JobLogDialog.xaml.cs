@@ -275,7 +275,13 @@ namespace InsightPy.Views
             }
             // UTF8Encoding(true) writes a BOM, which lets Excel detect UTF-8 when it opens the
             // file.
-            File.WriteAllText(dlg.FileName, sb.ToString(), new UTF8Encoding(true));
+            // A file open in another program or a read-only place is reported, not thrown.
+            try { File.WriteAllText(dlg.FileName, sb.ToString(), new UTF8Encoding(true)); }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                MessageDialog.Info(this, ex.Message);
+                return;
+            }
             MessageDialog.Info(this, Loc.Instance.Get("JobLog.Exported") + "\n" + dlg.FileName);
         }
 

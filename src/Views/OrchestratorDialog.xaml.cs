@@ -521,8 +521,8 @@ public partial class OrchestratorDialog : Window
         }
 
         // Non-null here: every Target has either Job or Script set, and the Job case returned
-        // above.
-        var script = target.Script!;
+        // above. The script is read again, so the code saved now is the one scheduled.
+        var script = _store.Load().FirstOrDefault(x => x.Id == target.Script!.Id) ?? target.Script!;
         var (ok2, msg2) = freq == "WATCH"
             ? _scheduler.CreateWatch(script.DisplayName, script.Code, WatchDirBox.Text.Trim(),
                                      WatchPatternBox.Text.Trim(), maxMin, notify, null)

@@ -156,5 +156,11 @@ public class RunningTests
         Assert.Contains(t!.Steps, s => s.Func == "f" && s.Locals["n"] == "0");
         Assert.Equal("x\n", t.Output);
         Assert.Equal("ZeroDivisionError: division by zero", t.Error);
+
+        // Much text on stderr does not stall the run, and exit keeps the trace with its code.
+        t = await new PythonTraceService().RunTraceAsync("import sys\nsys.stderr.write('w' * 200000)\nprint('x')\nsys.exit(3)\n", 30, default);
+        Assert.NotNull(t);
+        Assert.Equal(new[] { 1, 2, 3, 4 }, t!.Steps.Select(s => s.Line));
+        Assert.Equal(("x\n", "SystemExit: 3"), (t.Output, t.Error));
     }
 }

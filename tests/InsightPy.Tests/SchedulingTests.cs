@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using InsightPy.Models;
 using InsightPy.Services;
 using Newtonsoft.Json.Linq;
@@ -73,6 +75,12 @@ public class SchedulingTests
         CreateScript(reuseId: item.FileId);
         Assert.Single(_scheduler.Load());
         Assert.Single(Tasks());
+
+        // A schedules file that cannot be read is not saved over by the next registration.
+        File.AppendAllText(AppPaths.SchedulesFile, "x");
+        var text = File.ReadAllText(AppPaths.SchedulesFile);
+        Assert.ThrowsAny<Exception>(() => _scheduler.Create("Second", "print(2)", "DAILY", "10:00", null, 30));
+        Assert.Equal(text, File.ReadAllText(AppPaths.SchedulesFile));
     }
 
     [Theory]
@@ -230,6 +238,59 @@ public class SchedulingTests
         var summary = JobRunLog.Summarize(job.Id);
         Assert.Equal((1, 0, 1), (summary.TotalRuns, summary.OkRuns, summary.ConsecutiveFailures));
         JobRunLog.Clear(job.Id);
+    }
+
+    [Fact]
+    public void MailNotificationSendsTheLoginOnlyOverTls()
+    {
+        // A mail relay on loopback that offers a login but no STARTTLS, and records the commands.
+        var relay = new TcpListener(IPAddress.Loopback, 0);
+        relay.Start();
+        var commands = new List<string>();
+        var server = System.Threading.Tasks.Task.Run(() =>
+        {
+            using var client = relay.AcceptTcpClient();
+            using var stream = client.GetStream();
+            var reader = new StreamReader(stream);
+            var writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+            writer.WriteLine("220 relay");
+            bool data = false;
+            for (string? line; (line = reader.ReadLine()) != null;)
+            {
+                if (data) { if (line == ".") { data = false; writer.WriteLine("250 queued"); } continue; }
+                commands.Add(line);
+                var verb = line.Split(' ')[0].ToUpperInvariant();
+                writer.WriteLine(verb switch
+                {
+                    "EHLO" => "250-relay\r\n250 AUTH PLAIN LOGIN", "AUTH" => "235 ok", "DATA" => "354 go",
+                    "QUIT" => "221 bye", _ => "250 ok",
+                });
+                data = verb == "DATA";
+                if (verb == "QUIT") break;
+            }
+        });
+        var mail = new Dictionary<string, string>
+        {
+            ["INSIGHTPY_MAIL_HOST"] = "127.0.0.1", ["INSIGHTPY_MAIL_PORT"] = ((IPEndPoint)relay.LocalEndpoint).Port.ToString(),
+            ["INSIGHTPY_MAIL_USER"] = "robot@example.test", ["INSIGHTPY_MAIL_PASS"] = "pw",
+        };
+        var job = new InsightJob { Name = "Mailed" };
+        try
+        {
+            foreach (var (k, v) in mail) Environment.SetEnvironmentVariable(k, v);
+            Assert.True(_scheduler.CreateForJob(job, new[] { ("one", "print(1)") }, "DAILY", "09:00", null, 0, "always").ok);
+            var item = _scheduler.Load().Single();
+            Assert.Equal(0, RunPython(Path.Combine(AppPaths.ScheduledDir, item.FileId, "jobrun.py")).ExitCode);
+            Assert.True(server.Wait(30_000));
+        }
+        finally
+        {
+            foreach (var k in mail.Keys) Environment.SetEnvironmentVariable(k, null);
+            relay.Stop();
+            JobRunLog.Clear(job.Id);
+        }
+        Assert.Contains(commands, c => c.Equals("MAIL FROM:<robot@example.test>", StringComparison.OrdinalIgnoreCase));
+        Assert.DoesNotContain(commands, c => c.StartsWith("AUTH", StringComparison.OrdinalIgnoreCase));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Reflection;
 using InsightPy.Models;
 using InsightPy.Services;
 using Newtonsoft.Json.Linq;
@@ -88,6 +89,24 @@ public class StoreTests
         }
         Assert.Empty(AssetsStore.All);
         Assert.Equal("[]", File.ReadAllText(AppPaths.AssetsFile).Trim());
+
+        // A file that cannot be read, as found at start, is not saved over by the next change.
+        var cache = typeof(AssetsStore).GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static)!;
+        var unreadable = typeof(AssetsStore).GetField("_unreadable", BindingFlags.NonPublic | BindingFlags.Static)!;
+        const string broken = "[{\"Name\": \"kept\", ";
+        File.WriteAllText(AppPaths.AssetsFile, broken);
+        cache.SetValue(null, null);
+        try
+        {
+            AssetsStore.Set("new", "1", secret: false);
+            Assert.Equal(broken, File.ReadAllText(AppPaths.AssetsFile));
+        }
+        finally
+        {
+            File.Delete(AppPaths.AssetsFile);
+            cache.SetValue(null, null);
+            unreadable.SetValue(null, false);
+        }
     }
 
     [Fact]
@@ -106,6 +125,12 @@ public class StoreTests
         store.Delete(job.Id);
         Assert.DoesNotContain(store.Load(), j => j.Id == job.Id);
         foreach (var j in store.Load()) store.Delete(j.Id);
+
+        // A jobs file that cannot be read is not saved over: the change fails instead.
+        File.WriteAllText(AppPaths.JobsFile, "[{\"Name\": \"kept\", ");
+        Assert.ThrowsAny<Exception>(() => store.Upsert(new InsightJob { Name = "New" }));
+        Assert.Equal("[{\"Name\": \"kept\", ", File.ReadAllText(AppPaths.JobsFile));
+        File.Delete(AppPaths.JobsFile);
     }
 
     private static JobRun RunOf(string id, int minute, bool ok, long ms) => new()

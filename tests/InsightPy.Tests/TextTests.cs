@@ -11,10 +11,13 @@ public class TextTests
     [Fact]
     public void LocFallsBackToTheKeyFormatsAndKeepsTheLanguage()
     {
+        AppPaths.EnsureDir(AppPaths.DataDir);
+        File.WriteAllText(AppPaths.SettingsFile, "{\"Language\": \"EN\", \"Theme\": \"Light\", \"Other\": 7}");
         Loc.Instance.SetLanguage("EN");
         Loc.Instance.SetLanguage("JA");
         Assert.Equal("無料版", Loc.Instance.Get("Plan.FreeBadge"));
-        Assert.Equal("JA", (string?)JObject.Parse(File.ReadAllText(AppPaths.SettingsFile))["Language"]);
+        var saved = JObject.Parse(File.ReadAllText(AppPaths.SettingsFile));
+        Assert.Equal(("JA", "Light", 7), ((string?)saved["Language"], (string?)saved["Theme"], (int?)saved["Other"]));
         var changed = new List<string?>();
         Loc.Instance.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         Loc.Instance.SetLanguage("fr");
