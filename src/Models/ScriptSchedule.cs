@@ -84,7 +84,7 @@ public sealed class ScheduleItem
     /// 失敗として記録されます。業務では「30分以内」の遅延 SLA を守るために必須。
     /// 0 = 無制限（長時間処理をあえて許可する場合のみ）。
     /// </summary>
-    public int MaxRuntimeMinutes { get; set; } = 30;
+    public int MaxRuntimeMinutes { get; set; } = InsightPy.Services.SchedulerService.DefaultMaxRuntimeMinutes;
 
     /// <summary>ジョブID（ジョブ実行のタスクのみ非空）。</summary>
     public string? JobId { get; set; }

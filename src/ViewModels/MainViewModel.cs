@@ -721,8 +721,8 @@ namespace InsightPy.ViewModels
         {
             var sets = new[]
             {
-                ("チュートリアル", DemosJa),
-                ("Tutorial", DemosEn),
+                (TutorialFolderJa, DemosJa),
+                (TutorialFolderEn, DemosEn),
             };
             foreach (var (folder, demos) in sets)
             {

@@ -289,7 +289,7 @@ public partial class HelpDialog : Window
             Foreground = (Brush)FindResource("TextPrimaryBrush"),
             VerticalAlignment = VerticalAlignment.Center,
         });
-        if (lesson.Difficulty is >= 1 and <= 3)
+        if (lesson.Difficulty is >= 1 and <= LessonDifficulty.Max)
             head.Children.Add(DifficultyChip(lesson.Difficulty));
         // The chip is added only for levels 1 to 3, which keeps DifficultyChip's level - 1 inside
         // DiffBrushes; the done mark also borrows DiffBrushes[0] for its colour.

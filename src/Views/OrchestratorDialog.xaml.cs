@@ -458,7 +458,7 @@ public partial class OrchestratorDialog : Window
         var weekday = (WeekdayCombo.SelectedItem as Choice)?.Tag;
         // An unparsable or negative max-run becomes 30; 0 is kept and means unlimited (see the
         // "Unlimited" tag on the card).
-        if (!int.TryParse(MaxRunBox.Text.Trim(), out var maxMin) || maxMin < 0) maxMin = 30;
+        if (!int.TryParse(MaxRunBox.Text.Trim(), out var maxMin) || maxMin < 0) maxMin = SchedulerService.DefaultMaxRuntimeMinutes;
         var notify = (NotifyCombo.SelectedItem as Choice)?.Tag ?? "none";
         if (!int.TryParse(MinuteBox.Text.Trim(), out var minuteInterval)) minuteInterval = 30;
         // The interval is clamped to 1–1439 minutes, i.e. less than a day; "0" becomes 1 and
