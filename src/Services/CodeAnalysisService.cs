@@ -181,12 +181,11 @@ main()";
             await File.WriteAllTextAsync(userFile, code, new UTF8Encoding(false), ct).ConfigureAwait(false);
             File.WriteAllText(linterFile, AnalyzerSource, new UTF8Encoding(false));
 
-            string python = _python.ResolveInterpreterPath();
             // Paths are quoted because the temp folder can contain spaces. The script path comes
             // first, so the user file becomes sys.argv[1] inside the script.
             var info = new ProcessStartInfo
             {
-                FileName = python,
+                FileName = _python.ResolveInterpreterPath(),
                 Arguments = $"-X utf8 \"{linterFile}\" \"{userFile}\"",
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,

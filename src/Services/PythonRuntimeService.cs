@@ -62,23 +62,20 @@ public sealed class PythonRuntimeService
             TryDeleteDir(runDir);
             throw;
         }
-        // The child runs in the workspace, so relative paths in user code resolve there, not in
-        // the temp folder.
-        string scriptDir = AppPaths.EnsureDir(AppPaths.Workspace);
         bool isProject = projectFiles != null && projectFiles.Count > 0 && !string.IsNullOrEmpty(entryFileName);
-
-        var interpreter = ResolveInterpreterPath();
 
         var startInfo = new ProcessStartInfo
         {
-            FileName = interpreter,
+            FileName = ResolveInterpreterPath(),
             RedirectStandardOutput = true,
             RedirectStandardError = true,
             UseShellExecute = false,
             CreateNoWindow = true,
             StandardOutputEncoding = Encoding.UTF8,
             StandardErrorEncoding = Encoding.UTF8,
-            WorkingDirectory = scriptDir
+            // The child runs in the workspace, so relative paths in user code resolve there, not in
+            // the temp folder.
+            WorkingDirectory = AppPaths.EnsureDir(AppPaths.Workspace)
         };
         startInfo.ArgumentList.Add("-u");            // 標準出力を即時に流す（対話的に見せるため）
         // Forces UTF-8 mode so non-ASCII output is not mangled by the console code page.

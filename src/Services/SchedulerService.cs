@@ -1076,7 +1076,7 @@ public sealed class SchedulerService
 
     public static string DescribeFrequency(ScheduleItem s)
     {
-        string freq = s.Frequency switch
+        return s.Frequency switch
         {
             "WEEKDAYS" => Loc.Instance.Get("Sched.Weekdays"),
             "WEEKLY" => Loc.Instance.Get("Sched.Weekly") + " (" + s.Weekday + ")",
@@ -1087,7 +1087,6 @@ public sealed class SchedulerService
             "WATCH" => $"{Loc.Instance.Get("Sched.Watch")} ({s.WatchDir}\\{s.WatchPattern})",
             _ => Loc.Instance.Get("Sched.Daily")
         };
-        return freq;
     }
 
     public static string LogPath(string fileId) =>

@@ -112,7 +112,6 @@ namespace InsightPy.Services
             var (kind, message) = ParseException(errorText);
 
             string explanation;
-            string fix;
             switch (kind)
             {
                 case "SyntaxError":
@@ -160,9 +159,7 @@ namespace InsightPy.Services
             string header = string.IsNullOrEmpty(kind) ? "💡 解説" : "💡 " + kind + " の解説";
             // The raw message is appended so the student still sees Python's own wording.
             string details = string.IsNullOrWhiteSpace(message) ? "" : "\n\n（メッセージ: " + message.Trim() + "）";
-            // fix is only an alias of explanation here; the reply has no separate fix section.
-            fix = explanation;
-            return header + "\n\n" + fix + details;
+            return header + "\n\n" + explanation + details;
         }
 
         private static string ExplainErrorRuleBasedEn(string errorText)

@@ -732,8 +732,7 @@ namespace InsightPy.ViewModels
                                                     && string.Equals(s.Name, d.Name, StringComparison.Ordinal))))
                     return (folder, demos);
             }
-            var lang = IsJa ? DemosJa : DemosEn;
-            return (TutorialFolder, lang);
+            return (TutorialFolder, IsJa ? DemosJa : DemosEn);
         }
 
         /// <summary>チュートリアル用のデモスクリプトを用意し（既存は本文を更新）、デモジョブを登録する。保存上限を超える場合はnull。</summary>
@@ -847,17 +846,16 @@ namespace InsightPy.ViewModels
             IsRunning = false;
             _cts.Dispose();
             _cts = null;
-            // result is tested for null here, but the tail expression below dereferences it
+            // result is tested for null here, but the status expression below dereferences it
             // without a check.
             HasError = result is not null && !result.Canceled && !result.TimedOut && result.ExitCode != 0;
 
             // The timeout message is in minutes with a minimum of 1, so 30 seconds shows as 1 and
             // 300 shows as 5.
-            string tail = result.TimedOut ? Loc.Instance.Format("Msg.TimedOut", Math.Max(1, TimeoutSeconds / 60))
+            StatusText = result.TimedOut ? Loc.Instance.Format("Msg.TimedOut", Math.Max(1, TimeoutSeconds / 60))
                 : result.Canceled ? Loc.Instance.Get("Msg.Canceled")
                 : result.ExitCode == 0 ? Loc.Instance.Format("Msg.Completed", sw.Elapsed.TotalSeconds.ToString("F1"))
                 : Loc.Instance.Format("Msg.ErrorExit", result.ExitCode);
-            StatusText = tail;
         }
 
         private bool CanRun(string code) => !IsRunning;
