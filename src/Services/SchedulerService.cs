@@ -111,15 +111,15 @@ public sealed class SchedulerService
         var interpreter = _python.ResolveInterpreterPath();
         // A single script runs through the same launcher as a job: one step, stop on error, no
         // retries. Its run records go to the SCRIPT-<id> run log that Delete removes.
-        var launcherBlock = new InsightJob
+        var scriptJob = new InsightJob
         {
             Id = ScriptRunsId(id), Name = scriptName,
             StopOnError = true, RetryCount = 0, RetryIntervalSec = 0
         };
-        var runsLog = Path.Combine(AppPaths.JobRunsDir, launcherBlock.Id + ".jsonl");
+        var runsLog = Path.Combine(AppPaths.JobRunsDir, scriptJob.Id + ".jsonl");
         AppPaths.EnsureDir(AppPaths.JobRunsDir);
         File.WriteAllText(runFile, BuildJobLauncher(maxRuntimeMinutes, interpreter,
-            new[] { (scriptName, pyFile) }, launcherBlock, runsLog, notifyMode),
+            new[] { (scriptName, pyFile) }, scriptJob, runsLog, notifyMode),
             utf8);
 
         var workspace = AppPaths.EnsureDir(AppPaths.Workspace);

@@ -403,26 +403,26 @@ namespace InsightPy.ViewModels
             if (AllFolders().Any(f => string.Equals(f, name, StringComparison.OrdinalIgnoreCase)))
                 return (false, Loc.Instance.Format("Folder.Exists", name));
 
-            // Sh swaps the oldP prefix for the new name and keeps the rest. With oldP "a" and name
+            // ReplacePrefix swaps the oldP prefix for the new name and keeps the rest. With oldP "a" and name
             // "x", "a/b/c" becomes "x/b/c".
-            string Sh(string folder) => string.Equals(folder, oldP, StringComparison.OrdinalIgnoreCase)
+            string ReplacePrefix(string folder) => string.Equals(folder, oldP, StringComparison.OrdinalIgnoreCase)
                 ? name : name + folder[oldP.Length..];
             for (int i = 0; i < _folders.Count; i++)
             {
                 var f = NormalizePath(_folders[i]);
-                if (IsSelfOrUnder(f, oldP)) _folders[i] = Sh(f);
+                if (IsSelfOrUnder(f, oldP)) _folders[i] = ReplacePrefix(f);
             }
             foreach (var s in Scripts)
             {
                 var f = NormalizePath(s.Folder);
-                if (f.Length > 0 && IsSelfOrUnder(f, oldP)) s.Folder = Sh(f);
+                if (f.Length > 0 && IsSelfOrUnder(f, oldP)) s.Folder = ReplacePrefix(f);
             }
             // Collapsed state is rewritten too, so folders that were closed stay closed under
             // their new path. ToList takes a snapshot because the set is changed inside the loop.
             foreach (var c in _collapsed.Where(c => IsSelfOrUnder(c, oldP)).ToList())
             {
                 _collapsed.Remove(c);
-                _collapsed.Add(Sh(c));
+                _collapsed.Add(ReplacePrefix(c));
             }
             PersistFolders();
             Persist();

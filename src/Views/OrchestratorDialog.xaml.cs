@@ -44,7 +44,7 @@ public partial class OrchestratorDialog : Window
         // Must run after InitializeComponent, since it fills ScriptCombo and touches AddButton.
         ReloadTargets(preselectJobId);
 
-        // Tags are what gets stored and compared in EnterEdit and UpdateWeekdayVisibility; the
+        // Tags are what gets stored and compared in EnterEdit and UpdateFrequencyFields; the
         // Text is only for display, so translating it never changes saved schedules.
         FrequencyCombo.ItemsSource = new[]
         {
@@ -59,7 +59,7 @@ public partial class OrchestratorDialog : Window
         };
         FrequencyCombo.DisplayMemberPath = nameof(Choice.Text);
         // Setting the index fires Frequency_SelectionChanged before WeekdayCombo and the other
-        // fields have items, which is why UpdateWeekdayVisibility null-checks each control.
+        // fields have items, which is why UpdateFrequencyFields null-checks each control.
         FrequencyCombo.SelectedIndex = 0;
 
         WeekdayCombo.ItemsSource = BuildWeekdays();
@@ -77,7 +77,7 @@ public partial class OrchestratorDialog : Window
 
         // The first selection fires while the form is still filling, so visibility is applied once
         // more here after all combos are set.
-        UpdateWeekdayVisibility();
+        UpdateFrequencyFields();
         RefreshJobs();
     }
 
@@ -389,7 +389,7 @@ public partial class OrchestratorDialog : Window
 
         AddButton.Content = Loc.Instance.Get("Orch.Update");
         CancelEditButton.Visibility = Visibility.Visible;
-        UpdateWeekdayVisibility();
+        UpdateFrequencyFields();
     }
 
     private void ExitEdit()
@@ -534,9 +534,9 @@ public partial class OrchestratorDialog : Window
 
     // ---------------- small UI bits ----------------
 
-    private void Frequency_SelectionChanged(object sender, SelectionChangedEventArgs e) => UpdateWeekdayVisibility();
+    private void Frequency_SelectionChanged(object sender, SelectionChangedEventArgs e) => UpdateFrequencyFields();
 
-    private void UpdateWeekdayVisibility()
+    private void UpdateFrequencyFields()
     {
         var freq = (FrequencyCombo.SelectedItem as Choice)?.Tag;
         var weekly = freq == "WEEKLY";
