@@ -403,8 +403,8 @@ namespace InsightPy.ViewModels
             if (AllFolders().Any(f => string.Equals(f, name, StringComparison.OrdinalIgnoreCase)))
                 return (false, Loc.Instance.Format("Folder.Exists", name));
 
-            // ReplacePrefix swaps the oldP prefix for the new name and keeps the rest. With oldP "a" and name
-            // "x", "a/b/c" becomes "x/b/c".
+            // ReplacePrefix swaps the oldP prefix for the new name and keeps the rest. With oldP "a"
+            // and name "x", "a/b/c" becomes "x/b/c".
             string ReplacePrefix(string folder) => string.Equals(folder, oldP, StringComparison.OrdinalIgnoreCase)
                 ? name : name + folder[oldP.Length..];
             for (int i = 0; i < _folders.Count; i++)
